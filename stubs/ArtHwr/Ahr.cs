@@ -443,12 +443,12 @@ namespace Calbelia.Pen.SmartWriterWrapper
 		/// </summary>
 		private static string PathOf(sbyte[] fileName)
 		{
-			StringBuilder path = new StringBuilder();
+			List<byte> path = new List<byte>();
 			for (int i = 0; i < fileName.Length && fileName[i] != 0; ++i)
 			{
-				path.Append((char)(byte)fileName[i]);
+				path.Add((byte)fileName[i]);
 			}
-			return path.ToString();
+			return Encoding.UTF8.GetString(path.ToArray());
 		}
 
 		#endregion

@@ -101,6 +101,13 @@ namespace Calbelia.Pen.CommonIcr.Tests
 			Assert.True(LCommonIcr.StartEngine());
 			Assert.False(LCommonIcr.IsTrained());
 			Assert.False(File.Exists(LibraryFileName));
+
+			// a user folder whose name is not ASCII keeps its library across a restart
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(m_folder, "Łukasz"));
+			Assert.True(Train());
+			LCommonIcr.StopEngine();
+			Assert.True(LCommonIcr.StartEngine());
+			Assert.True(LCommonIcr.IsTrained());
 		}
 
 		[Fact]

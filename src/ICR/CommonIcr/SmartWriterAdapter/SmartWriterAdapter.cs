@@ -169,11 +169,12 @@ namespace Calbelia.Pen.CommonIcr
 		/// <returns></returns>
 		private sbyte[] StringToSByte(string strToConvert)
 		{
-			sbyte[] result = new sbyte[strToConvert.Length + 1];
+			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(strToConvert);
+			sbyte[] result = new sbyte[bytes.Length + 1];
 			int i;
-			for (i = 0; i < strToConvert.Length; ++i)
+			for (i = 0; i < bytes.Length; ++i)
 			{
-				result[i] = (sbyte)strToConvert[i];
+				result[i] = (sbyte)bytes[i];
 			}
 
 			result[i] = 0;
