@@ -307,12 +307,12 @@ namespace Calbelia.Pen.CommonIcr
 
 			// Configuration de la segmentation
 			Ahr.BoxInfoStruct box = new Ahr.BoxInfoStruct();
-			box.cxBox = charWidth * 8;
-			box.cyBox = charHeight * 8;
+			box.cxBox = charWidth * SCALE_FACTOR;
+			box.cyBox = charHeight * SCALE_FACTOR;
 			box.cyBase = box.cyBox;
 			box.cySize = box.cyBox;
-			box.xOrigin = left * 8;
-			box.yOrigin = (charHeight - top) * 8;
+			box.xOrigin = left * SCALE_FACTOR;
+			box.yOrigin = (charHeight - top) * SCALE_FACTOR;
 			box.cHorzBoxes = width / charWidth;
 			box.cVertBoxes = 1;
 			returnType = m_ahr.SetSegmentation(Ahr.SegTypeEnum.BOXED_SEG, box);
@@ -368,7 +368,7 @@ namespace Calbelia.Pen.CommonIcr
 					returnType = m_ahr.SetConstraint(filterType, codeRange);
 					if (returnType == Ahr.ReturnTypeEnum.RETURN_OK)
 					{
-						returnType = m_ahr.SetMaxXY((left + width) * 8, (top + height) * 8);
+						returnType = m_ahr.SetMaxXY((left + width) * SCALE_FACTOR, (top + height) * SCALE_FACTOR);
 						if (returnType == Ahr.ReturnTypeEnum.RETURN_OK)
 						{
 							returnType = m_ahr.SetLing(true);
@@ -421,7 +421,7 @@ namespace Calbelia.Pen.CommonIcr
 					// On enregistre les coord x et y
 					for (int curPoint = 0; curPoint < x.GetLength(0); ++curPoint)
 					{
-						returnType = m_ahr.AddPoint(Convert.ToInt32(x[curPoint] * 8), Convert.ToInt32((maxY - y[curPoint]) * 8));
+						returnType = m_ahr.AddPoint(Convert.ToInt32(x[curPoint] * SCALE_FACTOR), Convert.ToInt32((maxY - y[curPoint]) * SCALE_FACTOR));
 						if (returnType != Ahr.ReturnTypeEnum.RETURN_OK)
 						{
 							// Sortie du for
@@ -468,7 +468,7 @@ namespace Calbelia.Pen.CommonIcr
 				nbPrevSpaces = (ushort)recognizedText.Length;
 				while (nbPrevSpaces < result.FirstBoxIndex)
 				{
-					recognizedText += ' ';
+					recognizedText += CHAR_WHITE_SPACE;
 					nbPrevSpaces++;
 				}
 			}
@@ -616,7 +616,7 @@ namespace Calbelia.Pen.CommonIcr
 					// On enregistre les coord x et y
 					for (int curPoint = 0; curPoint < x.GetLength(0); ++curPoint)
 					{
-						returnType = m_ahr.AddPoint(Convert.ToInt32(x[curPoint] * 8), Convert.ToInt32((maxY - y[curPoint]) * 8));
+						returnType = m_ahr.AddPoint(Convert.ToInt32(x[curPoint] * SCALE_FACTOR), Convert.ToInt32((maxY - y[curPoint]) * SCALE_FACTOR));
 						if (returnType != Ahr.ReturnTypeEnum.RETURN_OK)
 						{
 							// Sortie du for
