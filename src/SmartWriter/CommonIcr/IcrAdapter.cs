@@ -59,8 +59,7 @@ namespace Calbelia.Pen.CommonIcr
 				int defCharWidth, defCharHeight;
 				GetCharSize( doc.Paper.CustAttribs.CustAttrib( "char-width" ), doc.Paper.CustAttribs.CustAttrib( "char-height" ), out defCharWidth, out defCharHeight );
 
-				const DocumentConst.AreaTypeEnum areatype = DocumentConst.AreaTypeEnum.ICR;
-				string [] areas = doc.Paper.GetAreas(areatype);
+				string [] areas = doc.Paper.GetAreas(DocumentConst.AreaTypeEnum.ICR);
 				foreach(string area in areas)
 				{
 					// loop each icr fields in document
@@ -651,6 +650,6 @@ namespace Calbelia.Pen.CommonIcr
 
 		protected abstract bool SaveTraining();
 		
-		protected abstract bool Train(ref LStrokes strokes, char Char, int width, int height, int left, int top);
+		protected abstract bool Train(ref LStrokes strokes, char charToTrain, int width, int height, int left, int top);
 	}
 } // Calbelia.Pen.CommonIcr
